@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace WheelPickerSupport
 {
@@ -10,9 +11,7 @@ namespace WheelPickerSupport
         /// </summary>
         public static T A<T>(IEnumerable<T> source, T fallback)
         {
-            foreach (var item in source)
-                return item;
-            return fallback;
+            return source.FirstOrDefault(fallback);
         }
 
         /// <summary>
