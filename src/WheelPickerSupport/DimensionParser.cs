@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Android.Util;
 using Java.Lang;
@@ -61,9 +62,8 @@ namespace WheelPickerSupport
             // Only the first match is used, so any later dimension in the text is ignored.
             var matches = matchCollection[0];
 
-            // Group 1 is parsed with the current culture, so a decimal separator must match it; a
-            // failure here throws rather than returning false.
-            var convertedValue = float.Parse(matches.Groups[1].Value);
+            // Group 1 is parsed with the invariant culture, as dimensions don't depend on the culture.
+            var convertedValue = float.Parse(matches.Groups[1].Value, CultureInfo.InvariantCulture);
             // string.Concat on a Group yields its captured text; lowercasing lets "DP" or "Px"
             // match the lowercase keys.
             var str = string.Concat(matches.Groups[3]).ToLower();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Android.Util;
 using Java.Lang;
 using WheelPickerSupport;
@@ -22,6 +23,20 @@ namespace Valvonix.Tests {
 			Assert.Equal(pixels, parser.ToPixels(value, Metrics), 3);
 			Assert.True(parser.TryToPixels(value, Metrics, out var converted));
 			Assert.Equal(pixels, converted, 3);
+		}
+
+		[Theory]
+		[InlineData("de-DE")]
+		[InlineData("fr-FR")]
+		public void TheNumberDoesNotDependOnTheCulture(string culture) {
+			var current = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(culture);
+			try {
+				Assert.True(new DimensionParser().TryToPixels("1.5dp", Metrics, out var converted));
+				Assert.Equal(3d, converted, 3);
+			} finally {
+				CultureInfo.CurrentCulture = current;
+			}
 		}
 
 		[Theory]
