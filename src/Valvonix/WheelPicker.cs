@@ -1316,11 +1316,11 @@ namespace Valvonix {
 
 					float touchX = motionEvent.GetX();
 					// The touched wheel is found by x position; touches in the gaps between wheels
-					// are not handled.
+					// leave no active wheel and are not handled.
 					var wheel = Wheels.FirstOrDefault(i => touchX >= i.ContentBounds.Left && touchX <= i.ContentBounds.Right);
 
-					if (wheel == null) return;
 					activeItem = wheel;
+					if (wheel == null) return;
 
 					wheel.Velocity.Clear();
 					wheel.Velocity.AddMovement(motionEvent);

@@ -27,6 +27,18 @@ namespace Valvonix.Tests {
 		}
 
 		[Fact]
+		public void ATouchBetweenTheWheelsMovesNoWheel() {
+			var view = Host.LaidOut(new WheelPicker(Host.Context) { ItemsSource = new[] { Five, Five }, SelectedItemsIndex = new[] { 0, 0 }, HorizontalSpaceBetweenWheels = 20 }, 300, 200);
+			var changes = Host.Changes(view);
+
+			// A tap on the first wheel, then a drag in the gap from 140 to 160.
+			Host.Swipe(view, 70, 100, 100, 0, 0);
+			Host.Swipe(view, 150, 100, 30, 500, 150);
+			Assert.False(changes.TryTake(out _, 1500));
+			Assert.Equal(new[] { 0, 0 }, view.SelectedItemsIndex);
+		}
+
+		[Fact]
 		public void AFlingCarriesTheWheelOnToItsEnd() {
 			var view = Host.LaidOut(new WheelPicker(Host.Context) { ItemsSource = Ten }, 300, 200);
 			var changes = Host.Changes(view);
