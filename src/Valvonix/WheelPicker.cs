@@ -1198,12 +1198,12 @@ namespace Valvonix {
 			var parser = new DimensionParser();
 			var displayMetrics = Context!.Resources!.DisplayMetrics;
 			double v = 0;
-			// Entries that don't convert are dropped. Values are pixels, but the ItemHeights
+			// Entries that don't convert are dropped. Values are given in dp, as the ItemHeights
 			// setter converts them with DpToPx.
 			return heights!.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
 				.Select(i => new { S = i, I = parser.TryToPixels(i, displayMetrics, out v) })
 				.Where(i => i.I)
-				.Select(i => v).ToList();
+				.Select(i => (double)PxToDp((float)v)).ToList();
 		}
 
 		private static bool IsPlaceholderWidth(string i) => DimensionText.P().Equals(i, StringComparison.InvariantCultureIgnoreCase);

@@ -71,6 +71,14 @@ namespace Valvonix.Tests {
 		}
 
 		[Fact]
+		public void ItemHeightsFromALayoutAreDpConvertedOnce() {
+			var view = Host.FromLayout("app:itemHeights=\"40dp\" app:isCurved=\"false\"");
+			Assert.Equal(new[] { 40d }, view.ItemHeights);
+			view.ItemsSource = Five;
+			Assert.Equal(400, Measure(view, MeasureSpecMode.Unspecified, 0));
+		}
+
+		[Fact]
 		public void GravitiesOfAnotherCountThrowAndItemAlignsOfAnotherCountWarn() {
 			var view = new WheelPicker(Host.Context) { ItemsSource = new[] { Five, Five } };
 			Assert.Throws<ArgumentException>(() => view.Gravities = new[] { GravityFlags.Right });
