@@ -717,7 +717,7 @@ namespace Valvonix {
 
 					i.Layout(rect, rect2);
 
-					left2 += itemWidth + horizontalSpaceBetweenItems;
+					left2 += itemWidth + itemExtraWidth + horizontalSpaceBetweenItems;
 					j++;
 				}
 			}

@@ -79,6 +79,13 @@ namespace Valvonix.Tests {
 		}
 
 		[Fact]
+		public void ItemWidthsWithWidthLeftOverGiveSlotsSideBySide() {
+			var view = new WheelPicker(Host.Context) { ItemsSource = new[] { Five, Five }, ItemWidths = "50 50" };
+			Host.LaidOut(view, 300, 200);
+			Assert.Equal(new[] { (0, 150), (150, 300) }, Host.Slots(view).Select(i => (i.Slot.Left, i.Slot.Right)));
+		}
+
+		[Fact]
 		public void GravitiesOfAnotherCountThrowAndItemAlignsOfAnotherCountWarn() {
 			var view = new WheelPicker(Host.Context) { ItemsSource = new[] { Five, Five } };
 			Assert.Throws<ArgumentException>(() => view.Gravities = new[] { GravityFlags.Right });
