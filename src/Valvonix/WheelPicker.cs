@@ -693,7 +693,7 @@ namespace Valvonix {
 
 				// Width left after the weights (with no weights at all) is split evenly and added
 				// to every wheel.
-				var itemExtraWidth = remainingWidth / itemWidths.Count;
+				var itemExtraWidth = remainingWidth / Wheels.Count;
 				var left2 = (float)_contentRect.Left;
 
 				int j = 0;

@@ -83,6 +83,12 @@ namespace Valvonix.Tests {
 			var view = new WheelPicker(Host.Context) { ItemsSource = new[] { Five, Five }, ItemWidths = "50 50" };
 			Host.LaidOut(view, 300, 200);
 			Assert.Equal(new[] { (0, 150), (150, 300) }, Host.Slots(view).Select(i => (i.Slot.Left, i.Slot.Right)));
+
+			// With fewer widths than wheels, what is left is shared by all three.
+			view.ItemsSource = new[] { Five, Five, Five };
+			view.ItemWidths = "50";
+			Host.LaidOut(view, 400, 200);
+			Assert.Equal(new[] { (0, 200), (200, 300), (300, 400) }, Host.Slots(view).Select(i => (i.Slot.Left, i.Slot.Right)));
 		}
 
 		[Fact]
