@@ -150,6 +150,10 @@ namespace WheelPickerSupport
                 SelectedIndex = PreviousItemCount;    
             }
 
+            // Rows are laid out again at the next draw, since an item in view may have changed.
+            foreach (var holder in WheelItems)
+                holder.SetPending(true);
+
             // ItemsChanged must be assigned before any list change, or this throws.
             ItemsChanged();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using Android.Graphics;
 using Valvonix.WheelPickerCore;
 using WheelPickerSupport;
@@ -72,6 +73,19 @@ namespace Valvonix.Tests {
 			Assert.Equal(2, view.SelectedItemIndex);
 			items.Clear();
 			Assert.Equal(0, view.SelectedItemIndex);
+
+			// An item replaced in view is drawn anew, though the wheel did not move.
+			foreach (var i in Five) items.Add(i);
+			view.SelectedItemIndex = 2;
+			view.ItemTextSelectedColor = new Color(unchecked((int)0xFFFF0000));
+			Host.Drawn(Host.LaidOut(view, 300, 200));
+			int SelectedPixels() {
+				var bitmap = Host.Drawn(view);
+				return (from x in Enumerable.Range(0, 300) from y in Enumerable.Range(0, 200) where bitmap.GetPixel(x, y) == view.ItemTextSelectedColor.ToArgb() select x).Count();
+			}
+			var before = SelectedPixels();
+			items[2] = "wwwww";
+			Assert.True(SelectedPixels() > before);
 		}
 
 		[Fact]
