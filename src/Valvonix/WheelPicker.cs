@@ -173,7 +173,7 @@ namespace Valvonix {
 				if (items == 0) items = Resource.Array.wheelDefaultItems2;
 
 				// The default items are loaded only when the chosen array could not be read as a
-				// typed array.
+				// typed array nor as a string array.
 				if (!TryLoadItemsResource(items)) {
 					TryLoadItemsResource(Resource.Array.wheelDefaultItems);
 				}
@@ -1238,11 +1238,12 @@ namespace Valvonix {
 						ItemsSourceMulti = new List<IReadOnlyCollection<object?>>() {
 							Resources.GetStringArray(resId)!.Cast<object?>().ToList()
 						};
+						return true;
 					} catch (Exception) {
 						Log.Error(DimensionText.F(), DimensionText.N());
 					}
-					// The string-array fallback may still have set the items, yet false is
-					// returned and the caller loads the defaults next.
+					// Only when the string-array fallback fails too is false returned, and the
+					// caller loads the defaults next.
 					return false;
 				}
 
