@@ -103,6 +103,7 @@ namespace WheelPickerSupport
         public void Dispose()
         {
             Cancellation.Cancel();
+            Velocity.Recycle();
             if (items is INotifyCollectionChanged notifyCollectionChanged)
                 notifyCollectionChanged.CollectionChanged -= ItemsOnCollectionChanged;
         }

@@ -187,6 +187,8 @@ public sealed class VelocityTracker
 
     public void Clear() => moves.Clear();
 
+    public void Recycle() => Clear();
+
     public void AddMovement(MotionEvent e) => moves.Add((e.EventTime, e.GetY()));
 
     public void ComputeCurrentVelocity(int units, float maxVelocity)
