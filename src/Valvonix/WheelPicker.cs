@@ -1406,8 +1406,10 @@ namespace Valvonix {
 					}
 
 					// Runs on a worker thread, which is why the loop updates the view only through
-					// PostInvalidate and Post.
-					Task.Run(() => StartScrolling(activeItem));
+					// PostInvalidate and Post. The released wheel is passed, as the next touch may
+					// change activeItem before the worker starts.
+					var releasedItem = activeItem;
+					Task.Run(() => StartScrolling(releasedItem));
 					break;
 				}
 			};
