@@ -349,7 +349,7 @@ namespace Valvonix {
 			set {
 				_isWheelCircular = value;
 				for (int i = 0; i < Wheels.Count; i++)
-					Wheels[i].IsDragging = value != null ? value.Skip(i).FirstOrDefault() : false;
+					Wheels[i].IsCircular = value != null ? value.Skip(i).FirstOrDefault() : false;
 				ComputeVisibleItems();
 				RequestLayout();
 			}
@@ -551,7 +551,7 @@ namespace Valvonix {
 							? defaultAlignment
 							: WheelPickerSupport.D.A(ItemAligns.Skip(j - 1), defaultAlignment);
 						wheelInfo.ContentAlign = _contentAlign;
-						wheelInfo.IsDragging = _isWheelCircular?.Skip(j - 1).FirstOrDefault() ?? false;
+						wheelInfo.IsCircular = _isWheelCircular?.Skip(j - 1).FirstOrDefault() ?? false;
 						wheelInfo.IsDragEnabled = itemHeight >= double.Epsilon;
 						wheelInfo.TouchY = wheelInfo.IsDragEnabled ? DpToPx((float)itemHeight) : _itemHeight;
 						Wheels.Add(wheelInfo);
@@ -1156,7 +1156,7 @@ namespace Valvonix {
 		/// <summary>Gets the item index of a loop index</summary>
 		/// <returns>0 &lt;= ret &lt;= itemsCount - 1 for circular wheels</returns>
 		private int GetItemIndex(WheelPickerState wheel, int loopIndex) {
-			if (wheel.IsDragging) {
+			if (wheel.IsCircular) {
 				var count = wheel.Count;
 				// Circular wheels measure loop indexes from MiddleLoopIndex, so the wheel can turn
 				// both ways without reaching negative scroll positions.
@@ -1173,7 +1173,7 @@ namespace Valvonix {
 
 		/// <summary>Gets the loop index of an item index</summary>
 		private int GetLoopIndex(WheelPickerState wheel, int index) {
-			if (wheel.IsDragging) {
+			if (wheel.IsCircular) {
 				// A circular wheel with no items would divide by zero in the modulo.
 				if (wheel.Count == 0) return 0;
 				else
@@ -1460,7 +1460,7 @@ namespace Valvonix {
 					wheel.SelectedIndex = GetItemIndex(wheel, index);
 
 					// recenter circular wheels when too far from the middle loop
-					if (wheel.IsDragging && Math.Abs(MiddleLoopIndex - itemTextYRounded) > HalfLoopIndex) {
+					if (wheel.IsCircular && Math.Abs(MiddleLoopIndex - itemTextYRounded) > HalfLoopIndex) {
 						wheel.ItemHeight = ComputeWheelValuePosition(wheel, GetLoopIndex(wheel, wheel.SelectedIndex));
 						PostInvalidate();
 					}
@@ -1542,7 +1542,7 @@ namespace Valvonix {
 			wheel.MinOffset = (int)Math.Round(ComputeWheelValuePosition(wheel, 0));
 			wheel.MaxOffset = (int)Math.Round(
 				ComputeWheelValuePosition(wheel,
-					wheel.IsDragging ? 20000 : GetLoopIndex(wheel, wheel.Count - 1)
+					wheel.IsCircular ? 20000 : GetLoopIndex(wheel, wheel.Count - 1)
 				));
 		}
 
@@ -1593,7 +1593,7 @@ namespace Valvonix {
 
 			// Only non-circular wheels are clamped to 0..Count-1; circular wheels keep raw loop
 			// indexes, which GetItemIndex maps back into range.
-			if (checkOther && !wheel.IsDragging) {
+			if (checkOther && !wheel.IsCircular) {
 				if (ret >= itemCount) ret = itemCount - 1;
 				if (ret < 0) ret = 0;
 			}

@@ -53,7 +53,7 @@ namespace WheelPickerSupport
 
         public float TextX { get; private set; }
         public float CenterX2 { get; private set; }
-        public bool IsDragging { get; set; }
+        public bool IsCircular { get; set; }
 
         public int SelectedIndex
         {
