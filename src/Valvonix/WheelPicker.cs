@@ -364,10 +364,9 @@ namespace Valvonix {
 				for (int i = 0; i < Wheels.Count; i++) {
 					var wheel = Wheels[i];
 					var itemHeight = value != null ? value.Skip(i).FirstOrDefault() : 0d;
-					// This flag means "has its own item height"; wheels without one follow the
-					// shared height.
-					wheel.IsDragEnabled = itemHeight >= double.Epsilon;
-					wheel.TouchY = wheel.IsDragEnabled ? DpToPx((float)itemHeight) : _itemHeight;
+					// Wheels without their own item height follow the shared height.
+					wheel.HasOwnItemHeight = itemHeight >= double.Epsilon;
+					wheel.TouchY = wheel.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
 				}
 			}
 		}
@@ -552,8 +551,8 @@ namespace Valvonix {
 							: WheelPickerSupport.D.A(ItemAligns.Skip(j - 1), defaultAlignment);
 						wheelInfo.ContentAlign = _contentAlign;
 						wheelInfo.IsCircular = _isWheelCircular?.Skip(j - 1).FirstOrDefault() ?? false;
-						wheelInfo.IsDragEnabled = itemHeight >= double.Epsilon;
-						wheelInfo.TouchY = wheelInfo.IsDragEnabled ? DpToPx((float)itemHeight) : _itemHeight;
+						wheelInfo.HasOwnItemHeight = itemHeight >= double.Epsilon;
+						wheelInfo.TouchY = wheelInfo.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
 						Wheels.Add(wheelInfo);
 					}
 				}
@@ -583,12 +582,12 @@ namespace Valvonix {
 
 			// Wheels with their own item height make the shared row height grow to the tallest of
 			// them; the others follow the shared height.
-			if (Wheels.Any(i => i.IsDragEnabled)) {
-				var itemHeight = Wheels.Where(i => i.IsDragEnabled).Max(i => i.TouchY);
+			if (Wheels.Any(i => i.HasOwnItemHeight)) {
+				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.TouchY);
 				_itemHeight = Math.Max(_itemHeight, itemHeight);
 			}
 
-			foreach (var wheel in Wheels.Where(i => !i.IsDragEnabled)) wheel.TouchY = _itemHeight;
+			foreach (var wheel in Wheels.Where(i => !i.HasOwnItemHeight)) wheel.TouchY = _itemHeight;
 
 			var width = widthSize;
 			float height = _itemHeight * VisibleItemCount + VerticalSpaceBetweenItems * (VisibleItemCount - 1);
@@ -762,12 +761,12 @@ namespace Valvonix {
 			// After layout the row height is the content height divided by the visible rows; it
 			// replaces the font-based height used in OnMeasure.
 			_itemHeight = (float)_contentRect.Height() / VisibleItemCount;
-			if (Wheels.Any(i => i.IsDragEnabled)) {
-				var itemHeight = Wheels.Where(i => i.IsDragEnabled).Max(i => i.TouchY);
+			if (Wheels.Any(i => i.HasOwnItemHeight)) {
+				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.TouchY);
 				_itemHeight = Math.Max(_itemHeight, itemHeight);
 			}
 			foreach (var wheel in Wheels) {
-				if (!wheel.IsDragEnabled) wheel.TouchY = _itemHeight;
+				if (!wheel.HasOwnItemHeight) wheel.TouchY = _itemHeight;
 			}
 
 			CalculateDrawnSelectionLines();

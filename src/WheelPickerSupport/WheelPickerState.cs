@@ -27,7 +27,7 @@ namespace WheelPickerSupport
 
         public float ItemHeight;
         public float TouchY;
-        public bool IsDragEnabled;
+        public bool HasOwnItemHeight;
         public Valvonix.WheelPicker.ItemHolder[] WheelItems { get; private set; }
 
         private WheelItemAlign _itemAlign;
