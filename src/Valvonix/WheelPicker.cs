@@ -366,7 +366,7 @@ namespace Valvonix {
 					var itemHeight = value != null ? value.Skip(i).FirstOrDefault() : 0d;
 					// Wheels without their own item height follow the shared height.
 					wheel.HasOwnItemHeight = itemHeight >= double.Epsilon;
-					wheel.TouchY = wheel.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
+					wheel.ItemHeight = wheel.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
 				}
 			}
 		}
@@ -552,7 +552,7 @@ namespace Valvonix {
 						wheelInfo.ContentAlign = _contentAlign;
 						wheelInfo.IsCircular = _isWheelCircular?.Skip(j - 1).FirstOrDefault() ?? false;
 						wheelInfo.HasOwnItemHeight = itemHeight >= double.Epsilon;
-						wheelInfo.TouchY = wheelInfo.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
+						wheelInfo.ItemHeight = wheelInfo.HasOwnItemHeight ? DpToPx((float)itemHeight) : _itemHeight;
 						Wheels.Add(wheelInfo);
 					}
 				}
@@ -583,11 +583,11 @@ namespace Valvonix {
 			// Wheels with their own item height make the shared row height grow to the tallest of
 			// them; the others follow the shared height.
 			if (Wheels.Any(i => i.HasOwnItemHeight)) {
-				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.TouchY);
+				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.ItemHeight);
 				_itemHeight = Math.Max(_itemHeight, itemHeight);
 			}
 
-			foreach (var wheel in Wheels.Where(i => !i.HasOwnItemHeight)) wheel.TouchY = _itemHeight;
+			foreach (var wheel in Wheels.Where(i => !i.HasOwnItemHeight)) wheel.ItemHeight = _itemHeight;
 
 			var width = widthSize;
 			float height = _itemHeight * VisibleItemCount + VerticalSpaceBetweenItems * (VisibleItemCount - 1);
@@ -729,7 +729,7 @@ namespace Valvonix {
 
 			foreach (var wheel in Wheels) {
 				int wheelWidth = wheel.ViewBounds.Width();
-				int itemHeight = (int)Math.Round(wheel.TouchY);
+				int itemHeight = (int)Math.Round(wheel.ItemHeight);
 
 				foreach (var i in wheel.ActiveViews) i.Value.Measure(
 					MeasureSpec.MakeMeasureSpec(wheelWidth, MeasureSpecMode.AtMost),
@@ -762,11 +762,11 @@ namespace Valvonix {
 			// replaces the font-based height used in OnMeasure.
 			_itemHeight = (float)_contentRect.Height() / VisibleItemCount;
 			if (Wheels.Any(i => i.HasOwnItemHeight)) {
-				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.TouchY);
+				var itemHeight = Wheels.Where(i => i.HasOwnItemHeight).Max(i => i.ItemHeight);
 				_itemHeight = Math.Max(_itemHeight, itemHeight);
 			}
 			foreach (var wheel in Wheels) {
-				if (!wheel.HasOwnItemHeight) wheel.TouchY = _itemHeight;
+				if (!wheel.HasOwnItemHeight) wheel.ItemHeight = _itemHeight;
 			}
 
 			CalculateDrawnSelectionLines();
@@ -809,8 +809,8 @@ namespace Valvonix {
 					, (itemView, invalidate) => {
 						if (EnableTrace)
 							Log.Debug(DimensionText.F(), string.Format(DimensionText.r(), wheel.CurrentOffset, holder.GetItemIndex(), value));
-						itemView.Measure(MeasureSpec.MakeMeasureSpec(wheel.ViewBounds.Width(), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)Math.Round(wheel.TouchY), MeasureSpecMode.AtMost));
-						itemView.Layout(0, 0, Math.Min(itemView.MeasuredWidth, wheel.ViewBounds.Width()), (int)Math.Floor(Math.Min(itemView.MeasuredHeight, wheel.TouchY)));
+						itemView.Measure(MeasureSpec.MakeMeasureSpec(wheel.ViewBounds.Width(), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)Math.Round(wheel.ItemHeight), MeasureSpecMode.AtMost));
+						itemView.Layout(0, 0, Math.Min(itemView.MeasuredWidth, wheel.ViewBounds.Width()), (int)Math.Floor(Math.Min(itemView.MeasuredHeight, wheel.ItemHeight)));
 						// A template can report a change later through this callback; the holder
 						// is flagged so the next draw positions it again.
 						if (invalidate) {
@@ -849,8 +849,8 @@ namespace Valvonix {
 				// flagged so the next draw positions the new size.
 				if (txt.Text != text) {
 					txt.Text = text;
-					txt.Measure(MeasureSpec.MakeMeasureSpec(wheel.ViewBounds.Width(), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)Math.Round(wheel.TouchY), MeasureSpecMode.AtMost));
-					txt.Layout(0, 0, Math.Min(txt.MeasuredWidth, wheel.ViewBounds.Width()), (int)Math.Floor(Math.Min(txt.MeasuredHeight, wheel.TouchY)));
+					txt.Measure(MeasureSpec.MakeMeasureSpec(wheel.ViewBounds.Width(), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)Math.Round(wheel.ItemHeight), MeasureSpecMode.AtMost));
+					txt.Layout(0, 0, Math.Min(txt.MeasuredWidth, wheel.ViewBounds.Width()), (int)Math.Floor(Math.Min(txt.MeasuredHeight, wheel.ItemHeight)));
 					holder.SetPending(true);
 					PostInvalidate();
 				}
@@ -869,11 +869,11 @@ namespace Valvonix {
 			foreach (var wheel in Wheels) {
 				// Floor (not Round) finds the item slot at the top of the visible range;
 				// visibleItemCount rows are drawn, plus one spare above and one below.
-				var wheelCurrentIndex = ComputeWheelCurrentIndex(wheel, wheel.ItemHeight, false, false) - visibleItemMinus1Div2;
+				var wheelCurrentIndex = ComputeWheelCurrentIndex(wheel, wheel.ScrollOffset, false, false) - visibleItemMinus1Div2;
 
 				// Partial scroll within the current slot, subtracted from each row's y so rows
 				// move smoothly between snaps.
-				var currentItemHeightValue = wheel.ItemHeight
+				var currentItemHeightValue = wheel.ScrollOffset
 											 - ComputeWheelValuePosition(wheel, wheelCurrentIndex + visibleItemMinus1Div2);
 
 				var first = wheelCurrentIndex - 1;
@@ -912,8 +912,8 @@ namespace Valvonix {
 					// The position and view of a row are recomputed only when its content is
 					// flagged as changed, its item changed or the wheel moved; otherwise the
 					// cached layout is drawn again.
-					if (holder.IsPending() || holder.GetItemIndex() != index || Math.Abs(holder.GetOffset() - wheel.ItemHeight) >= float.Epsilon) {
-						float posy = _halfRectTop + i * (wheel.TouchY + verticalSpaceBetweenItems) - currentItemHeightValue;
+					if (holder.IsPending() || holder.GetItemIndex() != index || Math.Abs(holder.GetOffset() - wheel.ScrollOffset) >= float.Epsilon) {
+						float posy = _halfRectTop + i * (wheel.ItemHeight + verticalSpaceBetweenItems) - currentItemHeightValue;
 
 						DrawText(holder, wheel, index, posy);
 					}
@@ -952,13 +952,13 @@ namespace Valvonix {
 		/// <param name="posy"></param>
 		private void DrawText(ItemHolder texts, WheelPickerState wheel, int itemValue, float posy) {
 			texts.SetPending(false);
-			texts.SetOffset(wheel.ItemHeight);
+			texts.SetOffset(wheel.ScrollOffset);
 			texts.SetItemIndex(itemValue);
 
 			_rectDrawn.Set(wheel.ViewBounds);
 			// Rows more than one item height outside the wheel bounds are hidden and skip all
 			// matrix and view work.
-			if (posy + wheel.TouchY < _rectDrawn.Top || posy - wheel.TouchY > _rectDrawn.Bottom) {
+			if (posy + wheel.ItemHeight < _rectDrawn.Top || posy - wheel.ItemHeight > _rectDrawn.Bottom) {
 				texts.SetVisible(false);
 				return;
 			}
@@ -969,7 +969,7 @@ namespace Valvonix {
 				float tempHeight = _rectDrawn.Height();
 				// Falls back to the item height, then to a fixed value, so the division below
 				// never uses zero before layout.
-				if (tempHeight < float.Epsilon) tempHeight = wheel.TouchY;
+				if (tempHeight < float.Epsilon) tempHeight = wheel.ItemHeight;
 				if (tempHeight < float.Epsilon) tempHeight = 44;
 				// Angle in radians from the centre line, in units of half the wheel height,
 				// clamped to ±π/2 so items at the edge lie flat against the drum and never wrap
@@ -1030,7 +1030,7 @@ namespace Valvonix {
 			// get opposite view
 			texts.SetSecondaryView(GetCachedView(texts, wheel, -itemValue - 1, !needToFlipUpDown, text));
 
-			float dif = wheel.TouchY;
+			float dif = wheel.ItemHeight;
 			// Centres the view vertically within the item height.
 			float diff = (dif - view.MeasuredHeight) / 2f; // for vertically centered text
 			_rectItem.Set(
@@ -1335,7 +1335,7 @@ namespace Valvonix {
 					}
 
 					touchStartY = motionEvent.GetY();
-					touchStartOffset = wheel.ItemHeight;
+					touchStartOffset = wheel.ScrollOffset;
 					break;
 
 				case MotionEventActions.Move:
@@ -1358,8 +1358,8 @@ namespace Valvonix {
 					if (Math.Abs(dY) >= 1) {
 						var offset = touchStartOffset - dY;
 						// Moves under 0.1 px are ignored so that tiny jitter does not redraw.
-						if (Math.Abs(activeItem.ItemHeight - offset) > 0.1f) {
-							activeItem.ItemHeight = offset;
+						if (Math.Abs(activeItem.ScrollOffset - offset) > 0.1f) {
+							activeItem.ScrollOffset = offset;
 							Invalidate();
 						}
 					}
@@ -1376,7 +1376,7 @@ namespace Valvonix {
 					if (activeItem == null) return;
 
 					var di = motionEvent.GetY() - touchStartY;
-					activeItem.ItemHeight = touchStartOffset - di;
+					activeItem.ScrollOffset = touchStartOffset - di;
 
 					activeItem.Velocity.AddMovement(motionEvent);
 					activeItem.Velocity.ComputeCurrentVelocity(1000, _maximumFlingVelocity);
@@ -1384,20 +1384,20 @@ namespace Valvonix {
 					try {
 						if (Math.Abs(velocityY) >= _minimumVelocityScaleFactor) {
 							if (EnableTrace)
-								Log.Debug(DimensionText.F(), string.Format(DimensionText.S(), velocityY, _minimumVelocityScaleFactor, activeItem.ItemHeight, activeItem.MinOffset, activeItem.MaxOffset));
+								Log.Debug(DimensionText.F(), string.Format(DimensionText.S(), velocityY, _minimumVelocityScaleFactor, activeItem.ScrollOffset, activeItem.MinOffset, activeItem.MaxOffset));
 							// The Scroller works in the wheel's scroll units, so the finger
 							// velocity is negated: dragging down moves to lower scroll positions.
-							// The overshoot is limited to about two items (2.1 × TouchY).
-							activeItem.Scroller.Fling(0, (int)Math.Round(activeItem.ItemHeight), 0, -velocityY, 0, 0, activeItem.MinOffset, activeItem.MaxOffset, 0, (int)Math.Round(activeItem.TouchY * 2.1f));
+							// The overshoot is limited to about two items (2.1 × ItemHeight).
+							activeItem.Scroller.Fling(0, (int)Math.Round(activeItem.ScrollOffset), 0, -velocityY, 0, 0, activeItem.MinOffset, activeItem.MaxOffset, 0, (int)Math.Round(activeItem.ItemHeight * 2.1f));
 						} else {
 							// snap to the nearest item
-							var index = ComputeWheelCurrentIndex(activeItem, activeItem.ItemHeight, true, true);
+							var index = ComputeWheelCurrentIndex(activeItem, activeItem.ScrollOffset, true, true);
 							float itemTextY = ComputeWheelValuePosition(activeItem, index);
 							if (EnableTrace)
-								Log.Debug(DimensionText.F(), string.Format(DimensionText.s(), activeItem.ItemHeight, index, itemTextY));
+								Log.Debug(DimensionText.F(), string.Format(DimensionText.s(), activeItem.ScrollOffset, index, itemTextY));
 							// A slow release does not fling; it animates over 400 ms to the
 							// nearest item, clamped to the items of non-circular wheels.
-							activeItem.Scroller.StartScroll(0, (int)Math.Round(activeItem.ItemHeight), 0, (int)Math.Round(itemTextY - activeItem.ItemHeight), 400);
+							activeItem.Scroller.StartScroll(0, (int)Math.Round(activeItem.ScrollOffset), 0, (int)Math.Round(itemTextY - activeItem.ScrollOffset), 400);
 						}
 					} catch (Exception e) {
 						Log.Error(DimensionText.F(), e.Message);
@@ -1437,9 +1437,9 @@ namespace Valvonix {
 				// If it is more than 4 px away a snap scroll is started and the loop continues, so
 				// each run ends only once the wheel is on an item.
 				if (wheel.Scroller.IsFinished) {
-					var index = ComputeWheelCurrentIndex(wheel, wheel.ItemHeight, true, true);
+					var index = ComputeWheelCurrentIndex(wheel, wheel.ScrollOffset, true, true);
 					var itemTextY = ComputeWheelValuePosition(wheel, index);
-					var currentRounded = (int)Math.Round(wheel.ItemHeight);
+					var currentRounded = (int)Math.Round(wheel.ScrollOffset);
 					var itemTextYRounded = (int)Math.Round(itemTextY);
 
 					if (Math.Abs(itemTextYRounded - currentRounded) > 4) {
@@ -1452,7 +1452,7 @@ namespace Valvonix {
 
 					// Snaps the last few pixels at once instead of animating them.
 					if (currentRounded != itemTextYRounded) {
-						wheel.ItemHeight = itemTextYRounded;
+						wheel.ScrollOffset = itemTextYRounded;
 						PostInvalidate();
 					}
 
@@ -1460,12 +1460,12 @@ namespace Valvonix {
 
 					// recenter circular wheels when too far from the middle loop
 					if (wheel.IsCircular && Math.Abs(MiddleLoopIndex - itemTextYRounded) > HalfLoopIndex) {
-						wheel.ItemHeight = ComputeWheelValuePosition(wheel, GetLoopIndex(wheel, wheel.SelectedIndex));
+						wheel.ScrollOffset = ComputeWheelValuePosition(wheel, GetLoopIndex(wheel, wheel.SelectedIndex));
 						PostInvalidate();
 					}
 
 					if (EnableTrace) {
-						Log.Debug(DimensionText.F(), string.Format(DimensionText.t(), index, wheel.SelectedIndex, wheel.Items?.Skip(wheel.SelectedIndex).FirstOrDefault(), wheel.ItemHeight));
+						Log.Debug(DimensionText.F(), string.Format(DimensionText.t(), index, wheel.SelectedIndex, wheel.Items?.Skip(wheel.SelectedIndex).FirstOrDefault(), wheel.ScrollOffset));
 					}
 
 					// Built on the scroll thread, but raised through Post so event and command
@@ -1486,10 +1486,10 @@ namespace Valvonix {
 				// ComputeScrollOffset returns false only once the animation has ended; the next
 				// pass then takes the IsFinished branch. Moves under 0.1 px are skipped and do not
 				// redraw.
-				if (!wheel.Scroller.ComputeScrollOffset() || Math.Abs(wheel.ItemHeight - wheel.Scroller.CurrY) <= 0.1)
+				if (!wheel.Scroller.ComputeScrollOffset() || Math.Abs(wheel.ScrollOffset - wheel.Scroller.CurrY) <= 0.1)
 					continue;
 
-				wheel.ItemHeight = wheel.Scroller.CurrY;
+				wheel.ScrollOffset = wheel.Scroller.CurrY;
 				PostInvalidate();
 
 				try {
@@ -1510,15 +1510,15 @@ namespace Valvonix {
 			// wheelIndex must be within 0..WheelsCount-1, or the list indexer throws.
 			var wheel = Wheels[wheelIndex];
 
-			var wheelCurrentIndex = ComputeWheelCurrentIndex(wheel, wheel.ItemHeight, true, true);
+			var wheelCurrentIndex = ComputeWheelCurrentIndex(wheel, wheel.ScrollOffset, true, true);
 
 			var itemTextY = ComputeWheelValuePosition(wheel, wheelCurrentIndex + items);
 
 			// Spin duration grows with the item count: the speed rises by a fifth of the minimum
 			// fling velocity per item, never below the minimum. Example: minimum 50, 10 items
-			// gives speed 100; with TouchY 40 the duration is 10*40*1000/100 = 4000 ms.
+			// gives speed 100; with ItemHeight 40 the duration is 10*40*1000/100 = 4000 ms.
 			var velocity = Math.Max(_minimumVelocityScaleFactor, _minimumVelocityScaleFactor * Math.Abs(items) / 5);
-			wheel.Scroller.StartScroll(0, (int)Math.Round(wheel.ItemHeight), 0, (int)Math.Round(itemTextY - wheel.ItemHeight), (int)Math.Round(Math.Abs(items) * wheel.TouchY * 1000f / velocity));
+			wheel.Scroller.StartScroll(0, (int)Math.Round(wheel.ScrollOffset), 0, (int)Math.Round(itemTextY - wheel.ScrollOffset), (int)Math.Round(Math.Abs(items) * wheel.ItemHeight * 1000f / velocity));
 
 			Task.Run(() => StartScrolling(wheel));
 		}
@@ -1535,7 +1535,7 @@ namespace Valvonix {
 		private void ComputeVisibleItems(WheelPickerState wheel) {
 			// Moves the scroll position to the selected item, so any change to SelectedIndex, item
 			// height or spacing must be followed by this call.
-			wheel.ItemHeight = ComputeWheelValuePosition(wheel, GetLoopIndex(wheel, wheel.SelectedIndex));
+			wheel.ScrollOffset = ComputeWheelValuePosition(wheel, GetLoopIndex(wheel, wheel.SelectedIndex));
 			// Lower limit is loop index 0. For a circular wheel that is MiddleLoopIndex turns
 			// below the middle, so in practice it is never reached.
 			wheel.MinOffset = (int)Math.Round(ComputeWheelValuePosition(wheel, 0));
@@ -1556,9 +1556,9 @@ namespace Valvonix {
 		/// <returns>position of the scroll for this wheel</returns>
 		private float ComputeWheelValuePosition(WheelPickerState wheel, int loopIndex) {
 			// Scroll position of a loop index: each slot is item height plus spacing, shifted by
-			// half the visible count so loop index 0 sits at the centre. Example: TouchY 40,
+			// half the visible count so loop index 0 sits at the centre. Example: ItemHeight 40,
 			// spacing 4, 5 visible items (half 2), loop index 3 gives 44 * 5 = 220.
-			return (wheel.TouchY + verticalSpaceBetweenItems) * (loopIndex + visibleItemMinus1Div2);
+			return (wheel.ItemHeight + verticalSpaceBetweenItems) * (loopIndex + visibleItemMinus1Div2);
 		}
 
 		/// <summary>
@@ -1576,7 +1576,7 @@ namespace Valvonix {
 		) {
 			// A zero item height would divide by zero below, so the first index is returned
 			// instead.
-			if (wheel.TouchY < float.Epsilon)
+			if (wheel.ItemHeight < float.Epsilon)
 				return 0;
 
 			var itemCount = wheel.Count;
@@ -1585,8 +1585,8 @@ namespace Valvonix {
 			// whose slot contains the position, which drawing uses. Example: scroll 230, slot 44,
 			// half 2 gives Round(5.23) - 2 = 3, Floor also 3.
 			var ret = (useRound
-				? (int)Math.Round(scroll / (wheel.TouchY + verticalSpaceBetweenItems))
-				: (int)Math.Floor(scroll / (wheel.TouchY + verticalSpaceBetweenItems))
+				? (int)Math.Round(scroll / (wheel.ItemHeight + verticalSpaceBetweenItems))
+				: (int)Math.Floor(scroll / (wheel.ItemHeight + verticalSpaceBetweenItems))
 			)
 			- visibleItemMinus1Div2;
 

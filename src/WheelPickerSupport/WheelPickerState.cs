@@ -25,8 +25,8 @@ namespace WheelPickerSupport
         public int MinOffset;
         public int MaxOffset;
 
+        public float ScrollOffset;
         public float ItemHeight;
-        public float TouchY;
         public bool HasOwnItemHeight;
         public Valvonix.WheelPicker.ItemHolder[] WheelItems { get; private set; }
 
