@@ -542,7 +542,7 @@ namespace Valvonix {
 						var itemHeight = _itemHeights?.Skip(j).FirstOrDefault() ?? 0;
 
 						var wheelInfo = new WheelPickerState(Context!, visibleItemCount) {
-							CurrentOffset = j++
+							WheelIndex = j++
 						};
 						wheelInfo.Items = i;
 						wheelInfo.ItemsChanged = UpdateItemHeights;
@@ -797,10 +797,10 @@ namespace Valvonix {
         /// <returns>May return null</returns>
         private View? GetView(Context parent, WheelPickerState wheel, ItemHolder holder, View? originalView, bool selected, object? value) {
 			View? view = null;
-			var vf = ItemsSimpleTemplates?.Skip(wheel.CurrentOffset).FirstOrDefault();
+			var vf = ItemsSimpleTemplates?.Skip(wheel.WheelIndex).FirstOrDefault();
 			if (vf != null) {
 				view = vf(parent
-					, wheel.CurrentOffset
+					, wheel.WheelIndex
 					, holder.GetItemIndex()
 					, originalView
 					, selected
@@ -808,7 +808,7 @@ namespace Valvonix {
 					, wheel.ViewBounds
 					, (itemView, invalidate) => {
 						if (EnableTrace)
-							Log.Debug(DimensionText.F(), string.Format(DimensionText.r(), wheel.CurrentOffset, holder.GetItemIndex(), value));
+							Log.Debug(DimensionText.F(), string.Format(DimensionText.r(), wheel.WheelIndex, holder.GetItemIndex(), value));
 						itemView.Measure(MeasureSpec.MakeMeasureSpec(wheel.ViewBounds.Width(), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)Math.Round(wheel.ItemHeight), MeasureSpecMode.AtMost));
 						itemView.Layout(0, 0, Math.Min(itemView.MeasuredWidth, wheel.ViewBounds.Width()), (int)Math.Floor(Math.Min(itemView.MeasuredHeight, wheel.ItemHeight)));
 						// A template can report a change later through this callback; the holder
@@ -822,7 +822,7 @@ namespace Valvonix {
 
 			if (view == null) {
                 if (EnableTrace) {
-                    Log.Debug(DimensionText.F(), string.Format(DimensionText.k(), wheel.CurrentOffset, holder.GetItemIndex(), value));
+                    Log.Debug(DimensionText.F(), string.Format(DimensionText.k(), wheel.WheelIndex, holder.GetItemIndex(), value));
                 }
 
                 // Only a TextView can be reused for default text; a templated view left from
@@ -1083,7 +1083,7 @@ namespace Valvonix {
 				view = GetView(Context!, wheel, holder, newView, flipUpDown, text);
 				if (view == null) {
 					holder.SetVisible(false);
-					Log.Warn(DimensionText.F(), string.Format(DimensionText.l(), wheel.CurrentOffset, key));
+					Log.Warn(DimensionText.F(), string.Format(DimensionText.l(), wheel.WheelIndex, key));
 					return null;
 				}
 
@@ -1471,8 +1471,8 @@ namespace Valvonix {
 					// Built on the scroll thread, but raised through Post so event and command
 					// handlers run on the UI thread. The command parameter is a value tuple of
 					// wheel index, new index and all selected indexes.
-					var commandArgs = (wheel.CurrentOffset, wheel.SelectedIndex, SelectedItemsIndex);
-					var eventArgs = new WheelChangedEventArgs(wheel.CurrentOffset, wheel.SelectedIndex);
+					var commandArgs = (wheel.WheelIndex, wheel.SelectedIndex, SelectedItemsIndex);
+					var eventArgs = new WheelChangedEventArgs(wheel.WheelIndex, wheel.SelectedIndex);
 					void doPost() {
 						SelectedItemIndexChanged?.Invoke(this, eventArgs);
 

@@ -12,7 +12,7 @@ namespace WheelPickerSupport
 {
     internal sealed class WheelPickerState : IDisposable
     {
-        public int CurrentOffset;
+        public int WheelIndex;
         // 惯性滚动工具
         public readonly OverScroller Scroller;
         // 手指滑动速度测量
