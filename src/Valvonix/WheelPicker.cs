@@ -1000,7 +1000,7 @@ namespace Valvonix {
 				_camera.Translate(0, 0, PerspectiveTransZ(factor));
 				_camera.GetMatrix(_matrixDepth);
 
-				x = wheel.CenterX2;
+				x = wheel.CenterX;
 				y = (int)posy;
 				_matrixDepth.PreTranslate(-x, -y);
 				_matrixDepth.PostTranslate(x, y);

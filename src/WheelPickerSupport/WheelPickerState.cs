@@ -52,7 +52,7 @@ namespace WheelPickerSupport
         public Rect ContentBounds { get; } = new Rect();
 
         public float TextX { get; private set; }
-        public float CenterX2 { get; private set; }
+        public float CenterX { get; private set; }
         public bool IsCircular { get; set; }
 
         public int SelectedIndex
@@ -68,11 +68,11 @@ namespace WheelPickerSupport
                 selectedIndex = index;
                 // The clamped selection is also remembered here, so collection-change handling can
                 // restore or reclamp it.
-                PreviousItemCount = index;
+                LastSelectedIndex = index;
             } 
         }
 
-        public int PreviousItemCount { get; private set; }
+        public int LastSelectedIndex { get; private set; }
         public IReadOnlyCollection<object> Items
         {
             get => items;
@@ -120,7 +120,7 @@ namespace WheelPickerSupport
             Cancellation.Cancel();
 
             // Selection is reset to -1 until SelectedIndex is assigned again.
-            PreviousItemCount = -1;
+            LastSelectedIndex = -1;
             selectedIndex = -1;
             // Unsubscribe before swapping, so the old list can no longer move this state.
             if (items is INotifyCollectionChanged oldNotifyCollectionChanged)
@@ -141,14 +141,14 @@ namespace WheelPickerSupport
             var newCount = items?.Count ?? 0;
             // When the list shrank past the selection, it moves to the new last item; e.g.
             // selection 5 with 3 items left becomes 2.
-            if (PreviousItemCount >= newCount)
+            if (LastSelectedIndex >= newCount)
             {
-                PreviousItemCount = newCount - 1;
-                SelectedIndex = PreviousItemCount;
+                LastSelectedIndex = newCount - 1;
+                SelectedIndex = LastSelectedIndex;
             }
             else
             {
-                SelectedIndex = PreviousItemCount;    
+                SelectedIndex = LastSelectedIndex;    
             }
 
             // Rows are laid out again at the next draw, since an item in view may have changed.
@@ -161,14 +161,14 @@ namespace WheelPickerSupport
 
         /// <summary>
         /// Layout must run before alignment matters, since TextX is derived from ViewBounds and
-        /// CenterX2.
+        /// CenterX.
         /// </summary>
-        public void Layout(Rect highlight, Rect container)
+        public void Layout(Rect viewBounds, Rect contentBounds)
         {
-            ViewBounds.Set(highlight);
-            CenterX2 = ViewBounds.CenterX();
+            ViewBounds.Set(viewBounds);
+            CenterX = ViewBounds.CenterX();
 
-            ContentBounds.Set(container);
+            ContentBounds.Set(contentBounds);
             SetItemAlign();
         }
 
@@ -184,7 +184,7 @@ namespace WheelPickerSupport
                     break;
                 // Any alignment other than Left or Right uses the horizontal center.
                 default:
-                    TextX = CenterX2;
+                    TextX = CenterX;
                     break;
             }
         }
