@@ -136,14 +136,14 @@ namespace Valvonix {
 			Initialize(context, attrs, defStyleAttr, defStyleRes);
 		}
 
-		private void Initialize(Context f, IAttributeSet? g = null, int h = 0, int i = 0) {
+		private void Initialize(Context context, IAttributeSet? attrs = null, int defStyleAttr = 0, int defStyleRes = 0) {
 			_paintText.SetStyle(Paint.Style.Fill);
 			_paintText.SubpixelText = true;
 
-			if (i == 0)
-				i = Resource.Style.WheelPickerStyle;
+			if (defStyleRes == 0)
+				defStyleRes = Resource.Style.WheelPickerStyle;
 
-			using (var attributes = (g != null) ? f.ObtainStyledAttributes(g, Resource.Styleable.WheelPicker, h, i) : f.ObtainStyledAttributes(i, Resource.Styleable.WheelPicker)) {
+			using (var attributes = (attrs != null) ? context.ObtainStyledAttributes(attrs, Resource.Styleable.WheelPicker, defStyleAttr, defStyleRes) : context.ObtainStyledAttributes(defStyleRes, Resource.Styleable.WheelPicker)) {
 				EnableTrace = attributes.GetBoolean(Resource.Styleable.WheelPicker_enableTrace, false);
 				VisibleItemCount = attributes.GetInt(Resource.Styleable.WheelPicker_visibleItemCount, 0);
 				horizontalSpaceBetweenItems = attributes.GetDimensionPixelSize(Resource.Styleable.WheelPicker_horizontalSpaceBetweenWheels, 0);
@@ -1207,15 +1207,15 @@ namespace Valvonix {
 
 		private static bool IsPlaceholderWidth(string i) => DimensionText.P().Equals(i, StringComparison.InvariantCultureIgnoreCase);
 
-		private float ConvertWidth(string f) {
-			if (DimensionText.P().Equals(f, StringComparison.InvariantCultureIgnoreCase))
+		private float ConvertWidth(string width) {
+			if (DimensionText.P().Equals(width, StringComparison.InvariantCultureIgnoreCase))
 				return 0f;
 			// Without the suffix the value is in dp; with it, it is a weight returned as a
 			// negative number, and the suffix alone means weight 1.
-			if (!f.EndsWith(DimensionText.p()))
-				return DpToPx(float.Parse(f, CultureInfo.InvariantCulture));
-			var weight = f.Length != 1
-				? float.Parse(f.Substring(0, f.Length - 1), CultureInfo.InvariantCulture)
+			if (!width.EndsWith(DimensionText.p()))
+				return DpToPx(float.Parse(width, CultureInfo.InvariantCulture));
+			var weight = width.Length != 1
+				? float.Parse(width.Substring(0, width.Length - 1), CultureInfo.InvariantCulture)
 				: 1f;
 			return -weight;
 		}
