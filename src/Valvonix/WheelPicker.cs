@@ -77,7 +77,7 @@ namespace Valvonix {
 		private float _halfHeight;
 		private float _halfRectTop;
 
-		private int _minimumVelocityScaleFactor = 50;
+		private int _minimumFlingVelocity = 50;
 		private int _maximumFlingVelocity = 8000;
 
 		private int _touchSlop = 4;
@@ -88,7 +88,7 @@ namespace Valvonix {
 		private readonly Rect _testRect = new Rect();
 		private readonly Color _watermarkColor = new Color(0x4433EE33);
 
-		private readonly PaintFlagsDrawFilter _pffp = new PaintFlagsDrawFilter(
+		private readonly PaintFlagsDrawFilter _drawFilter = new PaintFlagsDrawFilter(
 			PaintFlags.None
 			, PaintFlags.AntiAlias | PaintFlags.SubpixelText
 		);
@@ -146,7 +146,7 @@ namespace Valvonix {
 			using (var attributes = (attrs != null) ? context.ObtainStyledAttributes(attrs, Resource.Styleable.WheelPicker, defStyleAttr, defStyleRes) : context.ObtainStyledAttributes(defStyleRes, Resource.Styleable.WheelPicker)) {
 				EnableTrace = attributes.GetBoolean(Resource.Styleable.WheelPicker_enableTrace, false);
 				VisibleItemCount = attributes.GetInt(Resource.Styleable.WheelPicker_visibleItemCount, 0);
-				horizontalSpaceBetweenItems = attributes.GetDimensionPixelSize(Resource.Styleable.WheelPicker_horizontalSpaceBetweenWheels, 0);
+				horizontalSpaceBetweenWheels = attributes.GetDimensionPixelSize(Resource.Styleable.WheelPicker_horizontalSpaceBetweenWheels, 0);
 				verticalSpaceBetweenItems = attributes.GetDimensionPixelSize(Resource.Styleable.WheelPicker_verticalSpaceBetweenItems, 0);
 				isCurved = attributes.GetBoolean(Resource.Styleable.WheelPicker_isCurved, true);
 
@@ -185,7 +185,7 @@ namespace Valvonix {
 			}
 
 			var viewConfiguration = ViewConfiguration.Get(Context!);
-			_minimumVelocityScaleFactor = viewConfiguration!.ScaledMinimumFlingVelocity;
+			_minimumFlingVelocity = viewConfiguration!.ScaledMinimumFlingVelocity;
 			_maximumFlingVelocity = viewConfiguration.ScaledMaximumFlingVelocity;
 			// Half the system slop lets drags begin sooner than the system value.
 			_touchSlop = viewConfiguration.ScaledTouchSlop / 2;
@@ -196,12 +196,12 @@ namespace Valvonix {
 
 		#region Visual properties
 
-		private float horizontalSpaceBetweenItems;
+		private float horizontalSpaceBetweenWheels;
 		[BrowsableAttribute(true)]
 		public float HorizontalSpaceBetweenWheels {
-			get => horizontalSpaceBetweenItems;
+			get => horizontalSpaceBetweenWheels;
 			set {
-				horizontalSpaceBetweenItems = value;
+				horizontalSpaceBetweenWheels = value;
 				RequestLayout();
 			}
 		}
@@ -604,8 +604,8 @@ namespace Valvonix {
 			if (EnableTrace)
 				Log.Debug(DimensionText.F(), string.Format(DimensionText.j(), width, height));
 
-			var width2 = WidthMeasureSpec(widthMode, widthSize, width);
-			var height2 = WidthMeasureSpec(heightMode, heightSize, (int)Math.Round(height));
+			var width2 = ResolveMeasuredSize(widthMode, widthSize, width);
+			var height2 = ResolveMeasuredSize(heightMode, heightSize, (int)Math.Round(height));
 
 			SetMeasuredDimension(width2, height2);
 		}
@@ -614,7 +614,7 @@ namespace Valvonix {
 		/// Standard measure rule: Exactly uses the given size, AtMost caps the desired size,
 		/// Unspecified uses the desired size. Used for both axes.
 		/// </summary>
-		private int WidthMeasureSpec(MeasureSpecMode mode, int size, int desired) {
+		private int ResolveMeasuredSize(MeasureSpecMode mode, int size, int desired) {
 			int final;
 			if (mode == MeasureSpecMode.Exactly)
 				final = size;
@@ -640,7 +640,7 @@ namespace Valvonix {
 			if (string.IsNullOrWhiteSpace(ItemWidths)) {
 				// Without ItemWidths, the space left after the gaps is split evenly among the
 				// wheels.
-				var itemWidth = (_contentRect.Width() - horizontalSpaceBetweenItems * (Wheels.Count - 1)) / Wheels.Count;
+				var itemWidth = (_contentRect.Width() - horizontalSpaceBetweenWheels * (Wheels.Count - 1)) / Wheels.Count;
 
 				var left2 = (float)_contentRect.Left;
 				foreach (var wheel in Wheels) {
@@ -648,10 +648,10 @@ namespace Valvonix {
 					rect.Right = (int)Math.Round(rect.Left + itemWidth);
 					wheel.Layout(rect, rect);
 
-					left2 += itemWidth + horizontalSpaceBetweenItems;
+					left2 += itemWidth + horizontalSpaceBetweenWheels;
 				}
 			} else {
-				var freeWidth = _contentRect.Width() - horizontalSpaceBetweenItems * (Wheels.Count - 1);
+				var freeWidth = _contentRect.Width() - horizontalSpaceBetweenWheels * (Wheels.Count - 1);
 				var itemWidthStrings = ItemWidths!.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
 					.Select(i => i.Trim()).ToList();
 				var itemWidths = itemWidthStrings.Select(ConvertWidth).ToList();
@@ -716,7 +716,7 @@ namespace Valvonix {
 
 					i.Layout(rect, rect2);
 
-					left2 += itemWidth + itemExtraWidth + horizontalSpaceBetweenItems;
+					left2 += itemWidth + itemExtraWidth + horizontalSpaceBetweenWheels;
 					j++;
 				}
 			}
@@ -901,7 +901,7 @@ namespace Valvonix {
 
 				var saveCount = canvas.Save();
 				canvas.ClipRect(wheel.ViewBounds);
-				canvas.DrawFilter = _pffp;
+				canvas.DrawFilter = _drawFilter;
 
 				int position = wheelCurrentIndex;
 				for (var i = -visibleItemMinus1Div2; position < wheelCurrentIndex + visibleItemCount; position++, i++) {
@@ -1017,18 +1017,18 @@ namespace Valvonix {
 
 			// Decides whether the row falls inside the selection band after rotation; the primary
 			// view then uses the selected colour and is drawn inside the band.
-			bool needToFlipUpDown = posy > _rectTestForVisibility.Top && posy - _rectTestForVisibility.Height() / 3f < _rectTestForVisibility.Bottom;
+			bool inSelectionBand = posy > _rectTestForVisibility.Top && posy - _rectTestForVisibility.Height() / 3f < _rectTestForVisibility.Bottom;
 
 			var text = wheel.Items!.Skip(itemValue).First();
-			var view = GetCachedView(texts, wheel, itemValue, needToFlipUpDown, text);
+			var view = GetCachedView(texts, wheel, itemValue, inSelectionBand, text);
 
 			if (view == null) return;
 
 			texts.SetPrimaryView(view);
-			texts.SetPrimaryFirst(needToFlipUpDown);
+			texts.SetPrimaryFirst(inSelectionBand);
 
 			// get opposite view
-			texts.SetSecondaryView(GetCachedView(texts, wheel, -itemValue - 1, !needToFlipUpDown, text));
+			texts.SetSecondaryView(GetCachedView(texts, wheel, -itemValue - 1, !inSelectionBand, text));
 
 			float dif = wheel.ItemHeight;
 			// Centres the view vertically within the item height.
@@ -1070,17 +1070,17 @@ namespace Valvonix {
 		/// <param name="holder"></param>
 		/// <param name="wheel"></param>
 		/// <param name="key">Item index, or -index-1 for the opposite view</param>
-		/// <param name="flipUpDown"></param>
+		/// <param name="selected"></param>
 		/// <param name="text"></param>
 		/// <returns>May return null if view couldn't be found</returns>
-		private View? GetCachedView(ItemHolder holder, WheelPickerState wheel, int key, bool flipUpDown, object? text) {
+		private View? GetCachedView(ItemHolder holder, WheelPickerState wheel, int key, bool selected, object? text) {
 			if (wheel.ActiveViews.TryGetValue(key, out var view)) {
-				view = GetView(Context!, wheel, holder, view, flipUpDown, text);
+				view = GetView(Context!, wheel, holder, view, selected, text);
 			} else {
 				// A key that is not yet active takes a view from the recycle stack, or passes null
 				// so GetView creates one.
 				View? newView = wheel.RecycledViews.Count != 0 ? wheel.RecycledViews.Pop() : null;
-				view = GetView(Context!, wheel, holder, newView, flipUpDown, text);
+				view = GetView(Context!, wheel, holder, newView, selected, text);
 				if (view == null) {
 					holder.SetVisible(false);
 					Log.Warn(DimensionText.F(), string.Format(DimensionText.l(), wheel.WheelIndex, key));
@@ -1382,9 +1382,9 @@ namespace Valvonix {
 					activeItem.Velocity.ComputeCurrentVelocity(1000, _maximumFlingVelocity);
 					var velocityY = (int)Math.Round(activeItem.Velocity.YVelocity);
 					try {
-						if (Math.Abs(velocityY) >= _minimumVelocityScaleFactor) {
+						if (Math.Abs(velocityY) >= _minimumFlingVelocity) {
 							if (EnableTrace)
-								Log.Debug(DimensionText.F(), string.Format(DimensionText.S(), velocityY, _minimumVelocityScaleFactor, activeItem.ScrollOffset, activeItem.MinOffset, activeItem.MaxOffset));
+								Log.Debug(DimensionText.F(), string.Format(DimensionText.S(), velocityY, _minimumFlingVelocity, activeItem.ScrollOffset, activeItem.MinOffset, activeItem.MaxOffset));
 							// The Scroller works in the wheel's scroll units, so the finger
 							// velocity is negated: dragging down moves to lower scroll positions.
 							// The overshoot is limited to about two items (2.1 × ItemHeight).
@@ -1517,7 +1517,7 @@ namespace Valvonix {
 			// Spin duration grows with the item count: the speed rises by a fifth of the minimum
 			// fling velocity per item, never below the minimum. Example: minimum 50, 10 items
 			// gives speed 100; with ItemHeight 40 the duration is 10*40*1000/100 = 4000 ms.
-			var velocity = Math.Max(_minimumVelocityScaleFactor, _minimumVelocityScaleFactor * Math.Abs(items) / 5);
+			var velocity = Math.Max(_minimumFlingVelocity, _minimumFlingVelocity * Math.Abs(items) / 5);
 			wheel.Scroller.StartScroll(0, (int)Math.Round(wheel.ScrollOffset), 0, (int)Math.Round(itemTextY - wheel.ScrollOffset), (int)Math.Round(Math.Abs(items) * wheel.ItemHeight * 1000f / velocity));
 
 			Task.Run(() => StartScrolling(wheel));
