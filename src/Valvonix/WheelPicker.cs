@@ -915,7 +915,7 @@ namespace Valvonix {
 					if (holder.IsPending() || holder.GetItemIndex() != index || Math.Abs(holder.GetOffset() - wheel.ScrollOffset) >= float.Epsilon) {
 						float posy = _halfRectTop + i * (wheel.ItemHeight + verticalSpaceBetweenItems) - currentItemHeightValue;
 
-						DrawText(holder, wheel, index, posy);
+						LayoutItem(holder, wheel, index, posy);
 					}
 
 					DrawText(canvas, holder);
@@ -946,23 +946,23 @@ namespace Valvonix {
 		/// <summary>
 		/// Computes the position, transformation and views of an item
 		/// </summary>
-		/// <param name="texts"></param>
+		/// <param name="holder"></param>
 		/// <param name="wheel"></param>
-		/// <param name="itemValue">Item index</param>
+		/// <param name="itemIndex">Item index</param>
 		/// <param name="posy"></param>
-		private void DrawText(ItemHolder texts, WheelPickerState wheel, int itemValue, float posy) {
-			texts.SetPending(false);
-			texts.SetOffset(wheel.ScrollOffset);
-			texts.SetItemIndex(itemValue);
+		private void LayoutItem(ItemHolder holder, WheelPickerState wheel, int itemIndex, float posy) {
+			holder.SetPending(false);
+			holder.SetOffset(wheel.ScrollOffset);
+			holder.SetItemIndex(itemIndex);
 
 			_rectDrawn.Set(wheel.ViewBounds);
 			// Rows more than one item height outside the wheel bounds are hidden and skip all
 			// matrix and view work.
 			if (posy + wheel.ItemHeight < _rectDrawn.Top || posy - wheel.ItemHeight > _rectDrawn.Bottom) {
-				texts.SetVisible(false);
+				holder.SetVisible(false);
 				return;
 			}
-			texts.SetVisible(true);
+			holder.SetVisible(true);
 
 			// compute with matrixes
 			if (isCurved) {
@@ -1009,7 +1009,7 @@ namespace Valvonix {
 				_matrixRotate.PostConcat(_matrixDepth);
 			}
 
-			texts.GetCurveMatrix().Set(_matrixRotate);
+			holder.GetCurveMatrix().Set(_matrixRotate);
 			_rectTestForVisibility.Set(_rectCurrentItemArea);
 			_rectTestForVisibility.Left = _rectDrawn.Left;
 			_rectTestForVisibility.Right = _rectDrawn.Right;
@@ -1019,16 +1019,16 @@ namespace Valvonix {
 			// view then uses the selected colour and is drawn inside the band.
 			bool inSelectionBand = posy > _rectTestForVisibility.Top && posy - _rectTestForVisibility.Height() / 3f < _rectTestForVisibility.Bottom;
 
-			var text = wheel.Items!.Skip(itemValue).First();
-			var view = GetCachedView(texts, wheel, itemValue, inSelectionBand, text);
+			var text = wheel.Items!.Skip(itemIndex).First();
+			var view = GetCachedView(holder, wheel, itemIndex, inSelectionBand, text);
 
 			if (view == null) return;
 
-			texts.SetPrimaryView(view);
-			texts.SetPrimaryFirst(inSelectionBand);
+			holder.SetPrimaryView(view);
+			holder.SetPrimaryFirst(inSelectionBand);
 
 			// get opposite view
-			texts.SetSecondaryView(GetCachedView(texts, wheel, -itemValue - 1, !inSelectionBand, text));
+			holder.SetSecondaryView(GetCachedView(holder, wheel, -itemIndex - 1, !inSelectionBand, text));
 
 			float dif = wheel.ItemHeight;
 			// Centres the view vertically within the item height.
@@ -1052,15 +1052,15 @@ namespace Valvonix {
 				// Example: half height 100, row 40 px from the centre gives 255*60/100 = 153.
 				var alpha = (int)Math.Floor(255f * (_halfHeight - Math.Abs(_halfRectTop - posy)) / _halfHeight);
 				if (alpha < 0) alpha = 0;
-				texts.SetAlpha(alpha);
+				holder.SetAlpha(alpha);
 			} else
-				texts.SetAlpha(1);
+				holder.SetAlpha(1);
 
-			texts.GetBounds().Set(_rectItem);
+			holder.GetBounds().Set(_rectItem);
 
 			if (view.Left != _rectItem.Left || view.Top != _rectItem.Top || view.Right != _rectItem.Right || view.Bottom != _rectItem.Bottom) {
 				view.Layout(_rectItem.Left, _rectItem.Top, _rectItem.Right, _rectItem.Bottom);
-				texts.GetSecondaryView()!.Layout(_rectItem.Left, _rectItem.Top, _rectItem.Right, _rectItem.Bottom);
+				holder.GetSecondaryView()!.Layout(_rectItem.Left, _rectItem.Top, _rectItem.Right, _rectItem.Bottom);
 			}
 		}
 
