@@ -589,7 +589,6 @@ namespace Valvonix {
 
 			foreach (var wheel in Wheels.Where(i => !i.HasOwnItemHeight)) wheel.ItemHeight = _itemHeight;
 
-			var width = widthSize;
 			float height = _itemHeight * VisibleItemCount + VerticalSpaceBetweenItems * (VisibleItemCount - 1);
 
 			// A curved wheel shows the rows on half a drum; its visible height is the flat height
@@ -597,14 +596,14 @@ namespace Valvonix {
 			if (isCurved) height = (int)Math.Ceiling(2f * height / Math.PI);
 
 			if (EnableTrace)
-				Log.Debug(DimensionText.F(), string.Format(DimensionText.J(), VisibleItemCount, width, height));
+				Log.Debug(DimensionText.F(), string.Format(DimensionText.J(), VisibleItemCount, widthSize, height));
 
 			height += PaddingTop + PaddingBottom;
 
 			if (EnableTrace)
-				Log.Debug(DimensionText.F(), string.Format(DimensionText.j(), width, height));
+				Log.Debug(DimensionText.F(), string.Format(DimensionText.j(), widthSize, height));
 
-			var width2 = ResolveMeasuredSize(widthMode, widthSize, width);
+			var width2 = ResolveMeasuredSize(widthMode, widthSize, widthSize);
 			var height2 = ResolveMeasuredSize(heightMode, heightSize, (int)Math.Round(height));
 
 			SetMeasuredDimension(width2, height2);
@@ -1030,14 +1029,13 @@ namespace Valvonix {
 			// get opposite view
 			holder.SetSecondaryView(GetCachedView(holder, wheel, -itemIndex - 1, !inSelectionBand, text));
 
-			float dif = wheel.ItemHeight;
 			// Centres the view vertically within the item height.
-			float diff = (dif - view.MeasuredHeight) / 2f; // for vertically centered text
+			float diff = (wheel.ItemHeight - view.MeasuredHeight) / 2f;
 			_rectItem.Set(
 				_rectDrawn.Left,
-				(int)Math.Floor(posy + diff - dif / 2f),
+				(int)Math.Floor(posy + diff - wheel.ItemHeight / 2f),
 				_rectDrawn.Left + view.MeasuredWidth,
-				(int)Math.Ceiling(posy + diff + dif / 2f));
+				(int)Math.Ceiling(posy + diff + wheel.ItemHeight / 2f));
 
 			var available = _rectDrawn.Width();
 			if (view.MeasuredWidth < available) {
