@@ -548,7 +548,7 @@ namespace Valvonix {
 						wheelInfo.ItemsChanged = UpdateItemHeights;
 						wheelInfo.ItemAlign = ItemAligns == null
 							? defaultAlignment
-							: WheelPickerSupport.D.A(ItemAligns.Skip(j - 1), defaultAlignment);
+							: ItemAligns.Skip(j - 1).FirstOrDefault(defaultAlignment);
 						wheelInfo.ContentAlign = _contentAlign;
 						wheelInfo.IsCircular = _isWheelCircular?.Skip(j - 1).FirstOrDefault() ?? false;
 						wheelInfo.HasOwnItemHeight = itemHeight >= double.Epsilon;
@@ -985,7 +985,7 @@ namespace Valvonix {
 
 				_camera.Save();
 				_camera.SetLocation(0, 0, -32);
-				_camera.RotateX(WheelPickerSupport.D.a(factor));
+				_camera.RotateX(float.RadiansToDegrees(factor));
 				_camera.GetMatrix(_matrixRotate);
 
 				float x = _contentRect.ExactCenterX();
