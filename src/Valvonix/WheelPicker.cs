@@ -47,10 +47,10 @@ namespace Valvonix {
 
 		#region Private
 
-		private const int TEXTS_COUNT = 2;
+		private const int SpareRowCount = 2;
 		private const int MiddleLoopIndex = 10000;
 		private const int HalfLoopIndex = 5000;
-		private const double HalfPi = 1.5707963267948966;
+		private const double HalfPi = Math.PI / 2;
 
 		private readonly List<WheelPickerState> Wheels = new List<WheelPickerState>();
 
@@ -85,7 +85,7 @@ namespace Valvonix {
 		private WheelItemAlign _contentAlign;
 		private WheelItemAlign defaultAlignment = WheelItemAlign.Center;
 
-		private readonly Rect _testRect = new Rect();
+		private readonly Rect _clipBounds = new Rect();
 		private readonly Color _watermarkColor = new Color(0x4433EE33);
 
 		private readonly PaintFlagsDrawFilter _drawFilter = new PaintFlagsDrawFilter(
@@ -428,7 +428,7 @@ namespace Valvonix {
 				if (value % 2 == 0) value++;
 				// Two extra slots hold the spare rows above and below the visible ones drawn by
 				// OnDraw.
-				_itemIndexArray = new int[value + TEXTS_COUNT];
+				_itemIndexArray = new int[value + SpareRowCount];
 
 				visibleItemCount = value;
 				visibleItemMinus1Div2 = value / 2;
@@ -796,9 +796,9 @@ namespace Valvonix {
         /// <returns>May return null</returns>
         private View? GetView(Context parent, WheelPickerState wheel, ItemHolder holder, View? originalView, bool selected, object? value) {
 			View? view = null;
-			var vf = ItemsSimpleTemplates?.Skip(wheel.WheelIndex).FirstOrDefault();
-			if (vf != null) {
-				view = vf(parent
+			var template = ItemsSimpleTemplates?.Skip(wheel.WheelIndex).FirstOrDefault();
+			if (template != null) {
+				view = template(parent
 					, wheel.WheelIndex
 					, holder.GetItemIndex()
 					, originalView
@@ -863,7 +863,7 @@ namespace Valvonix {
 		protected override void OnDraw(Canvas canvas) {
 			if (Wheels.Count == 0 || Wheels.All(i => i.Items == null || i.Items.Count == 0)) return;
 			_paintTest.Set(_paintText);
-			canvas.GetClipBounds(_testRect);
+			canvas.GetClipBounds(_clipBounds);
 
 			foreach (var wheel in Wheels) {
 				// Floor (not Round) finds the item slot at the top of the visible range;
@@ -1300,7 +1300,7 @@ namespace Valvonix {
 		#region Touch stuff
 		private void SetGestureListener() {
 			WheelPickerState? activeItem = null;
-			bool flingPending = true;
+			bool dragPending = true;
 			float touchStartY = 0f;
 			float touchStartOffset = 0f;
 
@@ -1325,7 +1325,7 @@ namespace Valvonix {
 
 					// A touch on a wheel that is still moving stops it and counts as a drag at
 					// once, without waiting for the slop. This lets a tap stop a spinning wheel.
-					flingPending = wheel.Scroller.IsFinished;
+					dragPending = wheel.Scroller.IsFinished;
 
 					if (!wheel.Scroller.IsFinished) {
 						wheel.Cancellation.Cancel();
@@ -1341,12 +1341,12 @@ namespace Valvonix {
 
 					float lastMotionY = motionEvent.GetY();
 
-					if (flingPending) {
+					if (dragPending) {
 						// Half the system touch slop (set in Initialize) must be crossed before a
 						// drag begins, so small finger jitter does not move the wheel.
 						if (Math.Abs(touchStartY - lastMotionY) < _touchSlop)
 							return;
-						flingPending = false;
+						dragPending = false;
 					}
 
 					activeItem.Velocity.AddMovement(motionEvent);
@@ -1368,9 +1368,9 @@ namespace Valvonix {
 					Parent?.RequestDisallowInterceptTouchEvent(false);
 
 					// A touch that never passed the slop is treated as a tap and does not move the
-					// wheel. When Down interrupted a running scroll, flingPending is false, so the
+					// wheel. When Down interrupted a running scroll, dragPending is false, so the
 					// wheel is always snapped again.
-					if (flingPending) return;
+					if (dragPending) return;
 					if (activeItem == null) return;
 
 					var di = motionEvent.GetY() - touchStartY;
@@ -1564,12 +1564,12 @@ namespace Valvonix {
 		/// </summary>
 		/// <param name="wheel"></param>
 		/// <param name="scroll">scroll position</param>
-		/// <param name="checkOther">clamp the result to the items of non circular wheels</param>
+		/// <param name="clamp">clamp the result to the items of non circular wheels</param>
 		/// <param name="useRound"></param>
 		/// <returns></returns>
 		private int ComputeWheelCurrentIndex(WheelPickerState wheel
 			, float scroll
-			, bool checkOther = false
+			, bool clamp = false
 			, bool useRound = false
 		) {
 			// A zero item height would divide by zero below, so the first index is returned
@@ -1590,7 +1590,7 @@ namespace Valvonix {
 
 			// Only non-circular wheels are clamped to 0..Count-1; circular wheels keep raw loop
 			// indexes, which GetItemIndex maps back into range.
-			if (checkOther && !wheel.IsCircular) {
+			if (clamp && !wheel.IsCircular) {
 				if (ret >= itemCount) ret = itemCount - 1;
 				if (ret < 0) ret = 0;
 			}
