@@ -60,13 +60,13 @@ namespace WheelPickerSupport
                 return (false, 0, ComplexUnitType.Dip);
 
             // Only the first match is used, so any later dimension in the text is ignored.
-            var matches = matchCollection[0];
+            var match = matchCollection[0];
 
             // Group 1 is parsed with the invariant culture, as dimensions don't depend on the culture.
-            var convertedValue = float.Parse(matches.Groups[1].Value, CultureInfo.InvariantCulture);
+            var convertedValue = float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
             // string.Concat on a Group yields its captured text; lowercasing lets "DP" or "Px"
             // match the lowercase keys.
-            var str = string.Concat(matches.Groups[3]).ToLower();
+            var str = string.Concat(match.Groups[3]).ToLower();
 
             // A unit that matched the pattern but has no mapping fails the parse instead of
             // defaulting to dip.
